@@ -12,6 +12,47 @@ namespace CuteClock
 	public partial class Form1 : System.Windows.Forms.Form
 	{
 		private static Mutex mut = new Mutex();
+		private DateTime next;
+		// True at start, so the first tick draws every field.
+		private bool renew_all = true;
+		private bool update_immediately = false;
+		private Random random = new Random();
+		private TimeSpan jst_offset = new TimeSpan(9, 0, 0);
+		private TimeSpan mos_offset = new TimeSpan(3, 0, 0);
+		private DateTime launch_utc, aos_utc, los_utc;
+		private double gs_latitude, gs_longitude, gs_height;
+		private String xmlfilename = "CuteClock.xml";
+		private String gs_url__initial;
+
+		public Form1(string gsas_url)
+		{
+			InitializeComponent();
+
+			// Settings are read back in the order save_aos_los_time writes them; whatever the
+			// file lacks keeps these defaults.
+			launch_utc = aos_utc = los_utc = DateTime.UtcNow;
+			gs_url__initial = gsas_url;
+			try {
+				XmlDocument doc = new XmlDocument();
+				doc.Load(xmlfilename);
+				XmlElement list = doc.DocumentElement;
+				launch_utc = DateTime.Parse(list["launch_utc"].InnerText);
+				aos_utc = DateTime.Parse(list["aos_utc"].InnerText);
+				los_utc = DateTime.Parse(list["los_utc"].InnerText);
+				gs_latitude = Convert.ToDouble(list["gs_latitude"].InnerText);
+				gs_longitude = Convert.ToDouble(list["gs_longitude"].InnerText);
+				gs_height = Convert.ToDouble(list["gs_height"].InnerText);
+				radioButtonAutoUpdateON.Checked = Convert.ToBoolean(list["autoupdate"].InnerText);
+				gs_url__initial = list["gs_url"].InnerText;
+			} catch (Exception) {
+			}
+			radioButtonAutoUpdateOFF.Checked = !radioButtonAutoUpdateON.Checked;
+			numericUpDownLon.Value = (decimal)gs_longitude;
+			numericUpDownLat.Value = (decimal)gs_latitude;
+			numericUpDownHgt.Value = (decimal)gs_height;
+			// Setting the box raises TextChanged, so the first tick fetches at once.
+			textGsasUrl.Text = gs_url__initial;
+		}
 
 		[STAThread]
 		static void Main(string[] args)
