@@ -374,11 +374,11 @@ namespace CuteClock
 						gs_longitude, gs_latitude, gs_height);
 
 			// A null reply means Post failed; the error label stays until a later fetch succeeds.
+			// The label is shown on the window's thread: under Mono, one shown from this worker
+			// is never painted.
+			Invoke(new MethodInvoker(delegate { labelErrorInvalidURL.Visible = (post_result == null); }));
 			if (post_result == null) {
-				labelErrorInvalidURL.Visible = true;
 				return;
-			} else {
-				labelErrorInvalidURL.Visible = false;
 			}
 
    			string []datalines;
