@@ -46,31 +46,24 @@ namespace CuteClock
 			tabControl1.TabPages.Add(clock);
 			Controls.Add(tabControl1);
 
-			add_label(op, "UTC", 10, 15, 50);
-			f = add_fields(op, 60, 15, "-- ::");
+			f = add_fields(op, "UTC", 60, 15, "-- ::");
 			labelUtcYrOp = f[0]; labelUtcMonOp = f[1]; labelUtcDayOp = f[2]; labelUtcHrOp = f[3]; labelUtcMinOp = f[4]; labelUtcSecOp = f[5];
-			add_label(op, "JST", 10, 50, 50);
-			f = add_fields(op, 60, 50, "-- ::");
+			f = add_fields(op, "JST", 60, 50, "-- ::");
 			labelJstYrOp = f[0]; labelJstMonOp = f[1]; labelJstDayOp = f[2]; labelJstHrOp = f[3]; labelJstMinOp = f[4]; labelJstSecOp = f[5];
-			add_label(op, "AOS", 10, 85, 50);
 			labelAos = add_label(op, "", 60, 85, 230);
-			f = add_fields(op, 290, 85, " ::");
+			f = add_fields(op, "AOS", 290, 85, " ::");
 			labelAosDayOp = f[0]; labelAosHrOp = f[1]; labelAosMinOp = f[2]; labelAosSecOp = f[3];
-			add_label(op, "LOS", 10, 120, 50);
 			labelLos = add_label(op, "", 60, 120, 230);
-			f = add_fields(op, 290, 120, " ::");
+			f = add_fields(op, "LOS", 290, 120, " ::");
 			labelLosDayOp = f[0]; labelLosHrOp = f[1]; labelLosMinOp = f[2]; labelLosSecOp = f[3];
 
-			add_label(clock, "UTC", 10, 15, 50);
-			f = add_fields(clock, 60, 15, "-- ::");
+			f = add_fields(clock, "UTC", 60, 15, "-- ::");
 			labelUtcYr = f[0]; labelUtcMon = f[1]; labelUtcDay = f[2]; labelUtcHr = f[3]; labelUtcMin = f[4]; labelUtcSec = f[5];
-			add_label(clock, "JST", 10, 50, 50);
-			f = add_fields(clock, 60, 50, "-- ::");
+			f = add_fields(clock, "JST", 60, 50, "-- ::");
 			labelJstYr = f[0]; labelJstMon = f[1]; labelJstDay = f[2]; labelJstHr = f[3]; labelJstMin = f[4]; labelJstSec = f[5];
-			add_label(clock, "MOS", 10, 85, 50);
-			f = add_fields(clock, 60, 85, "-- ::");
+			f = add_fields(clock, "MOS", 60, 85, "-- ::");
 			labelMosYr = f[0]; labelMosMon = f[1]; labelMosDay = f[2]; labelMosHr = f[3]; labelMosMin = f[4]; labelMosSec = f[5];
-			f = add_fields(clock, 60, 120, " ::");
+			f = add_fields(clock, "", 60, 120, " ::");
 			labelElpDay = f[0]; labelElpHr = f[1]; labelElpMin = f[2]; labelElpSec = f[3];
 
 			// The server and station controls stand outside the pages, so they show on both tabs.
@@ -122,10 +115,11 @@ namespace CuteClock
 			return label;
 		}
 
-		// One field for each separator and one more, e.g. "-- ::" gives yyyy-MM-dd HH:mm:ss;
-		// the first field is wider, for the year or the signed day count.
-		private Label[] add_fields(Control parent, int x, int y, string separators)
+		// A caption, then one field for each separator and one more, e.g. "-- ::" gives
+		// yyyy-MM-dd HH:mm:ss; the first field is wider, for the year or the signed day count.
+		private Label[] add_fields(Control parent, string caption, int x, int y, string separators)
 		{
+			add_label(parent, caption, 10, y, 50);
 			Label[] fields = new Label[separators.Length + 1];
 			for (int i = 0; i < fields.Length; i++) {
 				int width = (i == 0) ? 60 : 30;

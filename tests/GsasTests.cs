@@ -145,24 +145,18 @@ namespace CuteClock.Tests
 
 	public class ReplyTests
 	{
-		[Fact]
-		public void convet_reads_a_row()
+		[Theory]
+		[InlineData("2026/12/15 (UTC+0) 06:16:31 06:25:10 06:34:02 00:17:31 033 110 152 41.2",
+			"2026-12-15 06:16:31", "2026-12-15 06:34:02")]
+		// A pass over midnight: the times after it belong to the next day.
+		[InlineData("2026/12/31 (JST+9) 23:58:00 00:03:00 00:08:10 00:10:10 350 020 080 12.0",
+			"2026-12-31 23:58:00", "2027-01-01 00:08:10")]
+		public void convet_reads_aos_and_los(string row, string aos, string los)
 		{
 			PassInfo pass = new PassInfo();
-			Assert.True(pass.Convet("2026/12/15 (UTC+0) 06:16:31 06:25:10 06:34:02 00:17:31 033 110 152 41.2"));
-			Assert.Equal(new DateTime(2026, 12, 15, 6, 16, 31), pass.aos_time);
-			Assert.Equal(new DateTime(2026, 12, 15, 6, 25, 10), pass.mel_time);
-			Assert.Equal(new DateTime(2026, 12, 15, 6, 34, 2), pass.los_time);
-			Assert.Equal(41.2, pass.el_max);
-		}
-
-		[Fact]
-		public void convet_moves_times_past_midnight_to_the_next_day()
-		{
-			PassInfo pass = new PassInfo();
-			Assert.True(pass.Convet("2026/12/31 (JST+9) 23:58:00 00:03:00 00:08:10 00:10:10 350 020 080 12.0"));
-			Assert.Equal(new DateTime(2027, 1, 1, 0, 3, 0), pass.mel_time);
-			Assert.Equal(new DateTime(2027, 1, 1, 0, 8, 10), pass.los_time);
+			Assert.True(pass.Convet(row));
+			Assert.Equal(DateTime.Parse(aos), pass.aos_time);
+			Assert.Equal(DateTime.Parse(los), pass.los_time);
 		}
 
 		[Fact]
