@@ -35,8 +35,8 @@ function predict(form, now) {
 	const start = Math.ceil(now / 1000) * 1000;
 	const end = start + Number(form.get('opCalcRange')) * 3600e3;
 	const rows = [];
-	// A pass already under way at the start did not begin in the range, so it is skipped.
-	let up = look(start).elevation > 0, pass = null;
+	// Counted as up before the start: a pass already under way then did not begin in the range.
+	let up = true, pass = null;
 	for (let t = start; t <= end || pass; t += 1000) {
 		const a = look(t);
 		if (a.elevation > 0 && !up) {
