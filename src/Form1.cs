@@ -352,7 +352,8 @@ namespace CuteClock
 		public void consult_gsas()
 		{
 
-		    if (radioButtonAutoUpdateOFF.Checked) {
+			// Controls are read and changed on the window's thread, through Invoke.
+		    if ((bool)Invoke(new Func<bool>(delegate { return radioButtonAutoUpdateOFF.Checked; }))) {
    				return;
    			}
 
@@ -368,7 +369,7 @@ namespace CuteClock
    			}
 			System.Threading.Thread.Sleep (millisec);
    
-			string gsas_url = textGsasUrl.Text;
+			string gsas_url = (string)Invoke(new Func<string>(delegate { return textGsasUrl.Text; }));
 			string post_result;
 			post_result = GSAS.Post(gsas_url,
 						gs_longitude, gs_latitude, gs_height);
