@@ -51,14 +51,14 @@ namespace CuteClock
 				utc_offset = Convert.ToDouble(t1);
 
 				data = data.Substring(pos2 + 1).Trim();
-				aos_time = DateTime.Parse(d + data.Substring(0, 8));
-				mel_time = DateTime.Parse(d + data.Substring(9, 8));
+				aos_time = DateTime.Parse(d + " " + data.Substring(0, 8));
+				mel_time = DateTime.Parse(d + " " + data.Substring(9, 8));
 				// Only a date is given, so a time earlier than the previous one is taken as past
 				// midnight. Example: AOS 23:58, MEL 00:03 becomes the next day.
 				if (mel_time < aos_time) {
 					mel_time = mel_time.AddDays(1);
 				}
-				los_time = DateTime.Parse(d + data.Substring(18, 8));
+				los_time = DateTime.Parse(d + " " + data.Substring(18, 8));
 				if (los_time < mel_time) {
 					los_time = los_time.AddDays(1);
 				}
@@ -67,7 +67,7 @@ namespace CuteClock
 				aos_az = Convert.ToInt16(data.Substring(36,3));
 				mel_az = Convert.ToInt16(data.Substring(40,3));
 				los_az = Convert.ToInt16(data.Substring(44,3));
-				el_max = Convert.ToDouble(data.Substring(48));
+				el_max = Convert.ToDouble(data.Substring(48), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch {
 				return false;

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -114,8 +115,14 @@ namespace CuteClock.Tests
 				get<NumericUpDown>(form, "numericUpDownLon").Value = 139.5m;
 				get<NumericUpDown>(form, "numericUpDownLat").Value = 35.6m;
 				get<NumericUpDown>(form, "numericUpDownHgt").Value = 50m;
-				get<Button>(form, "buttonGSlocation").PerformClick();
-				pump(() => get<DateTime>(form, "aos_utc") != at_zero, 5);
+				// The fetch thread writes numbers with a comma as the decimal separator.
+				CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+				try {
+					get<Button>(form, "buttonGSlocation").PerformClick();
+					pump(() => get<DateTime>(form, "aos_utc") != at_zero, 5);
+				} finally {
+					CultureInfo.DefaultThreadCurrentCulture = null;
+				}
 				PassInfo pass = first_pass(139.5, 35.6, 50);
 				Assert.NotEqual(at_zero, pass.aos_time);
 				Assert.Equal(pass.aos_time, get<DateTime>(form, "aos_utc"));
@@ -147,6 +154,9 @@ namespace CuteClock.Tests
 	{
 		[Theory]
 		[InlineData("2026/12/15 (UTC+0) 06:16:31 06:25:10 06:34:02 00:17:31 033 110 152 41.2",
+			"2026-12-15 06:16:31", "2026-12-15 06:34:02")]
+		// No space between the date and "(".
+		[InlineData("2026/12/15(UTC+0) 06:16:31 06:25:10 06:34:02 00:17:31 033 110 152 41.2",
 			"2026-12-15 06:16:31", "2026-12-15 06:34:02")]
 		// A pass over midnight: the times after it belong to the next day.
 		[InlineData("2026/12/31 (JST+9) 23:58:00 00:03:00 00:08:10 00:10:10 350 020 080 12.0",
