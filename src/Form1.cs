@@ -352,8 +352,7 @@ namespace CuteClock
 		public void consult_gsas()
 		{
 
-			// Controls are read and changed on the window's thread, through Invoke.
-		    if ((bool)Invoke(new Func<bool>(delegate { return radioButtonAutoUpdateOFF.Checked; }))) {
+		    if (radioButtonAutoUpdateOFF.Checked) {
    				return;
    			}
 
@@ -369,6 +368,8 @@ namespace CuteClock
    			}
 			System.Threading.Thread.Sleep (millisec);
    
+			// The box's text is read on the window's thread, as a control's window may only be used
+			// there.
 			string gsas_url = (string)Invoke(new Func<string>(delegate { return textGsasUrl.Text; }));
 			string post_result;
 			post_result = GSAS.Post(gsas_url,
