@@ -394,7 +394,7 @@ namespace CuteClock
    			PassInfo pi = new PassInfo();
    			// Only the first prediction row is used; if it fails to parse, the current AOS/LOS
    			// stay unchanged.
-   			if (pi.Convet(datalines[0]) == false) {
+   			if (pi.Parse(datalines[0]) == false) {
 				return;
    			}
 

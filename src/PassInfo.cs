@@ -29,7 +29,7 @@ namespace CuteClock
 		// LOS Azimuth direction
 		public int los_az;
 
-		// Maximum Elevation agnle (degree)
+		// Maximum Elevation angle (degree)
 		public double el_max;
 
 		/// <summary>
@@ -37,7 +37,7 @@ namespace CuteClock
 		/// 18, duration at 27, azimuths at 36, 40, 44 and elevation from 48. Returns false if any
 		/// part fails to parse.
 		/// </summary>
-		public bool Convet(string data)
+		public bool Parse(string data)
 		{
 			try {
 				int pos1 = data.IndexOf("(");

@@ -67,7 +67,7 @@ namespace CuteClock.Tests
 			string[] rows;
 			GSAS.Extract(GSAS.Post(url, longitude, latitude, height), out rows);
 			PassInfo pass = new PassInfo();
-			Assert.True(pass.Convet(rows[0]));
+			Assert.True(pass.Parse(rows[0]));
 			return pass;
 		}
 
@@ -161,18 +161,18 @@ namespace CuteClock.Tests
 		// A pass over midnight: the times after it belong to the next day.
 		[InlineData("2026/12/31 (JST+9) 23:58:00 00:03:00 00:08:10 00:10:10 350 020 080 12.0",
 			"2026-12-31 23:58:00", "2027-01-01 00:08:10")]
-		public void convet_reads_aos_and_los(string row, string aos, string los)
+		public void parse_reads_aos_and_los(string row, string aos, string los)
 		{
 			PassInfo pass = new PassInfo();
-			Assert.True(pass.Convet(row));
+			Assert.True(pass.Parse(row));
 			Assert.Equal(DateTime.Parse(aos), pass.aos_time);
 			Assert.Equal(DateTime.Parse(los), pass.los_time);
 		}
 
 		[Fact]
-		public void convet_refuses_a_row_it_cannot_read()
+		public void parse_refuses_a_row_it_cannot_read()
 		{
-			Assert.False(new PassInfo().Convet("No pass within 24 hours"));
+			Assert.False(new PassInfo().Parse("No pass within 24 hours"));
 		}
 
 		[Fact]

@@ -1,7 +1,7 @@
 // Stand-in for the orbit calculation server (GSAS) that GSAS.Post asks for the next passes.
 // Usage: node server.js PORT. It listens on 127.0.0.1 only, propagates the posted two-line
 // elements with satellite.js (SGP4/SDP4) for the posted station, and answers the passes that
-// begin within opCalcRange hours from now, in the HTML that GSAS.Extract and PassInfo.Convet read.
+// begin within opCalcRange hours from now, in the HTML that GSAS.Extract and PassInfo.Parse read.
 import http from 'node:http';
 import * as satellite from 'satellite.js';
 
