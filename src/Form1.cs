@@ -22,7 +22,7 @@ namespace CuteClock
 		private DateTime launch_utc, aos_utc, los_utc;
 		private double gs_latitude, gs_longitude, gs_height;
 		private String xmlfilename = "CuteClock.xml";
-		private String gs_url__initial;
+		private String gs_url_initial;
 
 		public Form1(string gsas_url)
 		{
@@ -31,7 +31,7 @@ namespace CuteClock
 			// Settings are read back in the order save_aos_los_time writes them; whatever the
 			// file lacks keeps these defaults.
 			launch_utc = aos_utc = los_utc = DateTime.UtcNow;
-			gs_url__initial = gsas_url;
+			gs_url_initial = gsas_url;
 			try {
 				XmlDocument doc = new XmlDocument();
 				doc.Load(xmlfilename);
@@ -43,7 +43,7 @@ namespace CuteClock
 				gs_longitude = Convert.ToDouble(list["gs_longitude"].InnerText);
 				gs_height = Convert.ToDouble(list["gs_height"].InnerText);
 				radioButtonAutoUpdateON.Checked = Convert.ToBoolean(list["autoupdate"].InnerText);
-				gs_url__initial = list["gs_url"].InnerText;
+				gs_url_initial = list["gs_url"].InnerText;
 			} catch (Exception) {
 			}
 			radioButtonAutoUpdateOFF.Checked = !radioButtonAutoUpdateON.Checked;
@@ -51,7 +51,7 @@ namespace CuteClock
 			numericUpDownLat.Value = (decimal)gs_latitude;
 			numericUpDownHgt.Value = (decimal)gs_height;
 			// Setting the box raises TextChanged, so the first tick fetches at once.
-			textGsasUrl.Text = gs_url__initial;
+			textGsasUrl.Text = gs_url_initial;
 		}
 
 		[STAThread]
@@ -334,11 +334,11 @@ namespace CuteClock
 				writer.WriteElementString("gs_height", gs_height.ToString());
 				writer.WriteElementString("autoupdate", radioButtonAutoUpdateON.Checked.ToString());
 				// The URL box text is saved only while no URL error is shown; otherwise
-				// gs_url__initial is kept.
+				// gs_url_initial is kept.
 				if (labelErrorInvalidURL.Visible == false) {
 					writer.WriteElementString("gs_url", textGsasUrl.Text);
 				} else {
-					writer.WriteElementString("gs_url", gs_url__initial);
+					writer.WriteElementString("gs_url", gs_url_initial);
 				}
 				writer.WriteEndElement();
 				writer.WriteEndDocument();
