@@ -119,14 +119,12 @@ namespace CuteClock
 			}
 
 			TimeSpan elp = now - launch_utc;
-			String elps = elp.ToString();
 
 			// TimeSpan components carry the sign of the whole span, so Abs is taken per field and
 			// the sign is shown once on the day label.
-			int sign = elp.Seconds;
 			bool plus = TimeSpan.Compare(elp, TimeSpan.Zero) >= 0;
 
-			labelElpSec.Text = System.Math.Abs(sign).ToString("d02");
+			labelElpSec.Text = System.Math.Abs(elp.Seconds).ToString("d02");
 			// Both "59" and "00" trigger the minute refresh, because counting down before launch
 			// the seconds wrap from 00 to 59 and counting up they wrap from 59 to 00.
 			if (labelElpSec.Text == "59" || labelElpSec.Text == "00" || renew_all){
@@ -177,7 +175,6 @@ namespace CuteClock
 		public bool refresh_operation_mode(bool refresh_all)
 		{
 			TimeSpan interval, res;
-			int sign;
 			bool plus, los_plus;
 
 			interval = next.Subtract(DateTime.UtcNow);
@@ -213,12 +210,10 @@ namespace CuteClock
 			}
 
 			res = now - aos_utc;
-			String ress = res.ToString();
 
-			sign = res.Seconds;
 			plus = TimeSpan.Compare(res, TimeSpan.Zero) >= 0;
 
-			labelAosSecOp.Text = System.Math.Abs(sign).ToString("d02");
+			labelAosSecOp.Text = System.Math.Abs(res.Seconds).ToString("d02");
 			// Same "59"/"00" rule as the launch counter: the minute field must refresh on wrap in
 			// either counting direction.
 			if (labelAosSecOp.Text == "59" || labelAosSecOp.Text == "00" || refresh_all){
@@ -242,12 +237,10 @@ namespace CuteClock
 			// machine set to Japan time.
 			labelAos.Text = aos_utc.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss") + "(JST)";
 			res = now - los_utc;
-			String ress2 = res.ToString();
 
-			sign = res.Seconds;
 			los_plus = TimeSpan.Compare(res, TimeSpan.Zero) >= 0;
 
-			labelLosSecOp.Text = System.Math.Abs(sign).ToString("d02");
+			labelLosSecOp.Text = System.Math.Abs(res.Seconds).ToString("d02");
 			if (labelLosSecOp.Text == "59" || labelLosSecOp.Text == "00" || refresh_all){
 				labelLosMinOp.Text = System.Math.Abs(res.Minutes).ToString("d02");
 				if (labelLosMinOp.Text == "59" || labelLosMinOp.Text == "00" || refresh_all){
